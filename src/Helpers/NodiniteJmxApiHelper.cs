@@ -1,0 +1,126 @@
+using Newtonsoft.Json;
+using IBSS.Libraries.Api;
+using System;
+using System.Net.Http;
+using System.Threading.Tasks;
+using when = IBSS.Models.Generic.Api.Collection_Json.ApiCollection;
+
+namespace MonitoringAgent.JMX.App.Helpers
+{
+    public class NodiniteJmxApiHelper
+    {
+        private string _baseUrl;
+
+        public NodiniteJmxApiHelper()
+        {
+        }
+
+        public NodiniteJmxApiHelper(string baseUrl)
+        {
+            _baseUrl = baseUrl;
+
+        }
+
+        /// <summary>
+        /// Any reply body is deserialized regardless of HTTP status, so an error status with a
+        /// non-JSON body fails in DeserializeObject rather than here.
+        /// </summary>
+        public async Task<when> IsAliveAsync()
+        {
+            try
+            {
+                using var httpClient = new HttpClient();
+                {
+                    using var response = await httpClient.GetAsync($@"http://{_baseUrl}/nodinite/api/jmx/isalive");
+                    ApiResponse apiResponse = new ApiResponse();
+                    apiResponse.Body = await response.Content.ReadAsStringAsync();
+
+                    when apiCollection = JsonConvert.DeserializeObject<when>(apiResponse.Body);
+
+                    return apiCollection;
+                }
+            }
+            catch (Exception ex)
+            {
+                throw ex;
+            }
+        }
+
+        public async Task<when> GetHeapsize(string host, int port)
+        {
+            try
+            {
+                using var httpClient = new HttpClient();
+                {
+                    using var response = await httpClient.GetAsync($@"http://{_baseUrl}/nodinite/api/jmx/heapsize?host={host}&port={port}");
+                    ApiResponse apiResponse = new ApiResponse();
+                    apiResponse.Body = await response.Content.ReadAsStringAsync();
+
+                    when apiCollection = JsonConvert.DeserializeObject<when>(apiResponse.Body);
+
+                    return apiCollection;
+                }
+            }
+            catch (Exception ex)
+            {
+                throw ex;
+            }
+        }
+
+        public async Task<when> GetCpuUsage(string host, int port)
+        {
+            try
+            {
+                using var httpClient = new HttpClient();
+                {
+                    using var response = await httpClient.GetAsync($@"http://{_baseUrl}/nodinite/api/jmx/cpuusage?host={host}&port={port}");
+                    ApiResponse apiResponse = new ApiResponse();
+                    apiResponse.Body = await response.Content.ReadAsStringAsync();
+
+                    when apiCollection = JsonConvert.DeserializeObject<when>(apiResponse.Body);
+
+                    return apiCollection;
+                }
+            }
+            catch (Exception ex)
+            {
+                throw ex;
+            }
+        }
+
+        /// <summary>
+        /// Query values go into the URL unescaped, so bean names with '&amp;', '=' or spaces change
+        /// the query.
+        /// </summary>
+        public async Task<when> GetAll(string host, int port, string bean)
+        {
+            try
+            {
+                string url = $@"http://{_baseUrl}/nodinite/api/jmx/all?bean={bean}&host={host}&port={port}";
+                using var httpClient = new HttpClient();
+                {
+                    using var response = await httpClient.GetAsync(url);
+                    ApiResponse apiResponse = new ApiResponse();
+                    apiResponse.Body = await response.Content.ReadAsStringAsync();
+
+                    when apiCollection = JsonConvert.DeserializeObject<when>(apiResponse.Body);
+
+                    return apiCollection;
+                }
+            }
+            catch (Exception ex)
+            {
+                throw ex;
+            }
+        }
+ 
+        /// <summary>
+        /// Reads the standard JVM Runtime MBean through the generic endpoint.
+        /// </summary>
+        internal async Task<when> GetVMSummary(string host, int port)
+        {
+            var res = await GetAll(host, port, "java.lang:type=Runtime");
+            return res;
+        }
+    }
+}
