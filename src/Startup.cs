@@ -14,9 +14,9 @@ using Microsoft.OpenApi.Models;
 using MonitoringAgent.JMX.App.Helpers;
 using MonitoringAgent.JMX.App.Models.Configuration;
 using MonitoringAgent.JMX.App.WorkerItems;
-using Gallerel.Agent.Core.Middlewares;
-using Gallerel.Agent.Core.Services;
-using Gallerel.Agent.Core.WorkerItems;
+using Nodinite.Agent.Core.Middlewares;
+using Nodinite.Agent.Core.Services;
+using Nodinite.Agent.Core.WorkerItems;
 using Swashbuckle.AspNetCore.SwaggerGen;
 
 namespace MonitoringAgent.JMX.App
@@ -87,7 +87,7 @@ namespace MonitoringAgent.JMX.App
 			services.AddSingleton<IBackgroundTaskQueue, BackgroundTaskQueue>();
 
 			// A singleton, so the timed service and other consumers share one state instance.
-			services.AddSingleton<GallerelJmxStateHolder>();
+			services.AddSingleton<NodiniteJmxStateHolder>();
 			services.AddHostedService<TimedHostedService>();
 
 			// Register the Swagger generator, defining 1 or more Swagger documents

@@ -1,7 +1,6 @@
 using Newtonsoft.Json;
 using IBSS.Models.Generic.Mustache.Actions;
 using IBSS.Models.Generic.Mustache.Fields;
-using IBSS.Models.Generic.Mustache.Pages;
 using MonitoringAgent.JMX.App.Models;
 using MonitoringAgent.JMX.App.Models.Configuration;
 using MonitoringAgent.JMX.App.Models.ViewModels;

@@ -6,7 +6,6 @@ using MonitoringAgent.JMX.App.Models.Configuration;
 using MonitoringAgent.JMX.App.Models.JMX;
 using Nodinite.Agent.Core.Services;
 using Nodinite.Agent.Core.WorkerItems;
-using Nodinite.Libraries.Contracts.MonitoringAgent.Push;
 using System;
 using System.Collections.Generic;
 using System.Linq;

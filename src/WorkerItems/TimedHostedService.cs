@@ -5,7 +5,7 @@ using Microsoft.Extensions.Hosting;
 using Microsoft.Extensions.Logging;
 using MonitoringAgent.JMX.App.Helpers;
 using MonitoringAgent.JMX.App.Models.Configuration;
-using Gallerel.Agent.Core.Services;
+using Nodinite.Agent.Core.Services;
 
 namespace MonitoringAgent.JMX.App.WorkerItems
 {
@@ -17,10 +17,10 @@ namespace MonitoringAgent.JMX.App.WorkerItems
         private int _executionCount;
         private readonly ILogger<TimedHostedService> _logger;
         private readonly ISettingsService<SettingsModel> _settingsService;
-        private GallerelJmxStateHolder _stateHolder;
+        private NodiniteJmxStateHolder _stateHolder;
         private Timer _timer;
 
-        public TimedHostedService(ILogger<TimedHostedService> logger, ISettingsService<SettingsModel> settingsService, GallerelJmxStateHolder stateHolder)
+        public TimedHostedService(ILogger<TimedHostedService> logger, ISettingsService<SettingsModel> settingsService, NodiniteJmxStateHolder stateHolder)
         {
             _logger = logger;
             _settingsService = settingsService;

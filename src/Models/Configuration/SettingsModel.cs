@@ -1,5 +1,5 @@
-using Gallerel.Agent.Core.Models;
-using VALRITO.Models.Generic.Api.Collection_Json;
+using Nodinite.Agent.Core.Models;
+using IBSS.Models.Generic.Api.Collection_Json;
 using System;
 using System.Collections.Generic;
 using System.Linq;

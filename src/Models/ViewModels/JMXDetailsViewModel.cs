@@ -1,8 +1,8 @@
-using VALRITO.Libraries.Api;
+using IBSS.Libraries.Api;
 using MonitoringAgent.JMX.App.Models.Configuration;
 using Newtonsoft.Json;
 using MonitoringAgent.JMX.App.Models.JMX;
-using Gallerel.Agent.Core.Services; 
+using Nodinite.Agent.Core.Services; 
 
 namespace MonitoringAgent.JMX.App.Models.ViewModels
 {

@@ -1,4 +1,4 @@
-using VALRITO.Libraries.Api;
+using IBSS.Libraries.Api;
 using MonitoringAgent.JMX.App.Models.Configuration;
 
 namespace MonitoringAgent.JMX.App.Models.ViewModels
