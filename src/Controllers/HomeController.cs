@@ -23,5 +23,13 @@ namespace MonitoringAgent.JMX.App.Controllers
         {
             return RedirectToAction(actionName: "index", controllerName: "swagger");
         }
+
+        /// <summary>
+        /// The page that the exception handler shows outside Development.
+        /// </summary>
+        public IActionResult Error()
+        {
+            return View();
+        }
     }
 }
