@@ -74,18 +74,17 @@ namespace MonitoringAgent.JMX.App.Helpers
         internal double CpuProcessLoadCalculate()
         {
             double calc = 0;
-            long CpuLoad = 0;
+            double CpuLoad = 0;
 
             if (CpuUsages.Count > 0)
             {
-                // Readings of -1 are excluded from the sum but still counted in the divisor, and
-                // the integer division truncates.
+                // Readings of -1 are excluded from the sum but still counted in the divisor.
                 var x = CpuUsages.Where(p => p.ProcessCpuLoad != -1).Sum(hs => hs.ProcessCpuLoad);
                 CpuLoad = x / CpuUsages.Count;
             }
 
-            // Keeps one decimal place of CpuLoad × 100; because CpuLoad is a whole number the
-            // result is a multiple of 100, for example 1 becomes 100.0.
+            // The load is a fraction; this keeps one decimal place of CpuLoad × 100, for example
+            // 0.1234 becomes 12.3.
             calc = (int)(CpuLoad * 1000) / 10.0;
             return calc;
         }

@@ -7,6 +7,6 @@ namespace MonitoringAgent.JMX.App.Models.JMX
     {
         public int AvailableProcessors;
         public long ProcessCpuTime;
-        public long ProcessCpuLoad;
+        public double ProcessCpuLoad;
     }
 }
