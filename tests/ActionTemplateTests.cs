@@ -4,7 +4,6 @@ using MonitoringAgent.JMX.App.Models.Configuration;
 using System.IO;
 using System.Net;
 using System.Net.Http;
-using System.Text;
 using System.Threading.Tasks;
 using Xunit;
 
@@ -63,7 +62,7 @@ namespace MonitoringAgent.JMX.App.Tests
             using AgentHost host = Start();
             var request = new { ResourceName = "Heap Size", CategoryName = "Memory", ApplicationName = "Gw / H1", Data = "{\"ErrorThreshold\":97,\"WarningThreshold\":77}" };
 
-            HttpResponseMessage response = await host.Client().PostAsync("api/save", Json(request));
+            HttpResponseMessage response = await host.Client().PostAsync("api/save", AgentHost.Json(request));
 
             Assert.Equal(HttpStatusCode.OK, response.StatusCode);
             JmxHeapSizeSettings saved = JsonConvert.DeserializeObject<SettingsModel>(File.ReadAllText(AgentHost.SettingsPath)).Jmxs[0].Hosts[0].HeapSize;
@@ -75,7 +74,7 @@ namespace MonitoringAgent.JMX.App.Tests
         {
             using AgentHost host = Start();
 
-            HttpResponseMessage response = await host.Client().PostAsync("api/save", Json(new { ResourceName = "Heap Size", CategoryName = "Memory", ApplicationName = "Gw / H1" }));
+            HttpResponseMessage response = await host.Client().PostAsync("api/save", AgentHost.Json(new { ResourceName = "Heap Size", CategoryName = "Memory", ApplicationName = "Gw / H1" }));
 
             Assert.Equal(HttpStatusCode.InternalServerError, response.StatusCode);
             Assert.Contains("An error occurred while processing your request.", await response.Content.ReadAsStringAsync());
@@ -94,11 +93,6 @@ namespace MonitoringAgent.JMX.App.Tests
             Assert.Contains("value=\"4 min 12 sec\"", html);
             Assert.Contains("value=\"TestOS \"", html);
             Assert.Equal(25.0, (double)answer["collection"]["items"][0]["data"]["operatingSystem"]["processCpuLoad"]);
-        }
-
-        private static StringContent Json(object body)
-        {
-            return new StringContent(JsonConvert.SerializeObject(body), Encoding.UTF8, "application/json");
         }
     }
 }

@@ -12,6 +12,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Net.Http;
+using System.Text;
 using System.Threading.Tasks;
 using Xunit;
 
@@ -55,6 +56,11 @@ namespace MonitoringAgent.JMX.App.Tests
             HttpResponseMessage response = await Client().GetAsync(url);
             response.EnsureSuccessStatusCode();
             return JObject.Parse(await response.Content.ReadAsStringAsync());
+        }
+
+        public static StringContent Json(object body)
+        {
+            return new StringContent(JsonConvert.SerializeObject(body), Encoding.UTF8, "application/json");
         }
 
         public static SettingsModel Settings(string apiUrl, params JmxHosts[] hosts)

@@ -7,7 +7,6 @@ using System.Linq;
 using System.Net;
 using System.Net.Http;
 using System.Net.Http.Headers;
-using System.Text;
 using System.Threading.Tasks;
 using Xunit;
 
@@ -64,7 +63,7 @@ namespace MonitoringAgent.JMX.App.Tests
             using AgentHost host = Start();
             SettingsModel settings = AgentHost.Settings("127.0.0.1:2", AgentHost.Host("Changed", 2));
 
-            JObject answer = JObject.Parse(await (await host.Client().PutAsync("api/configuration", Body(settings))).Content.ReadAsStringAsync());
+            JObject answer = JObject.Parse(await (await host.Client().PutAsync("api/configuration", AgentHost.Json(JsonConvert.SerializeObject(settings)))).Content.ReadAsStringAsync());
 
             Assert.Equal("Changed", JsonConvert.DeserializeObject<SettingsModel>(File.ReadAllText(AgentHost.SettingsPath)).Jmxs[0].Hosts[0].Name);
             Assert.Contains("\"Changed\"", (string)answer["collection"]["items"][0]["data"]["settings"]);
@@ -83,7 +82,7 @@ namespace MonitoringAgent.JMX.App.Tests
                 settings.Jmxs.Add(AgentHost.Settings("127.0.0.1:2", AgentHost.Host("C", 4)).Jmxs[0]);
             }
 
-            HttpResponseMessage response = await host.Client().PutAsync("api/configuration", Body(settings));
+            HttpResponseMessage response = await host.Client().PutAsync("api/configuration", AgentHost.Json(JsonConvert.SerializeObject(settings)));
 
             Assert.Equal(HttpStatusCode.BadRequest, response.StatusCode);
             Assert.Equal(code, (string)JObject.Parse(await response.Content.ReadAsStringAsync())["collection"]["items"][0]["data"]["code"]);
@@ -128,11 +127,6 @@ namespace MonitoringAgent.JMX.App.Tests
 
             Assert.Equal(HttpStatusCode.NotModified, again.StatusCode);
             Assert.Empty(await again.Content.ReadAsByteArrayAsync());
-        }
-
-        private static StringContent Body(SettingsModel settings)
-        {
-            return new StringContent(JsonConvert.SerializeObject(JsonConvert.SerializeObject(settings)), Encoding.UTF8, "application/json");
         }
     }
 }
