@@ -75,6 +75,17 @@ namespace MonitoringAgent.JMX.App.Tests
         }
 
         /// <summary>
+        /// Puts first a gateway named "Down", where nothing listens, with host H1.
+        /// </summary>
+        public static SettingsModel AfterDownGateway(SettingsModel settings)
+        {
+            JmxSettings down = Settings("127.0.0.1:1", Host("H1", 1)).Jmxs[0];
+            down.Name = "Down";
+            settings.Jmxs.Insert(0, down);
+            return settings;
+        }
+
+        /// <summary>
         /// Heap thresholds 80/90 and CPU thresholds 50/90.
         /// </summary>
         public static JmxHosts Host(string name, int port, bool enable = true)
@@ -136,6 +147,14 @@ namespace MonitoringAgent.JMX.App.Tests
                 _ when bean == "java.lang:type=Runtime" => Data(new { VmName = "Test VM", Uptime = 252000, StartTime = 0L }),
                 _ => Data(new { Name = "TestOS", Arch = "amd64", AvailableProcessors = 4, ProcessCpuLoad = 0.25 })
             };
+        }
+
+        /// <summary>
+        /// The usual figures, but a body that is not JSON for one operation on one port.
+        /// </summary>
+        public static Func<string, int, string, string> NotJson(int badPort, string badOperation)
+        {
+            return (operation, port, bean) => port == badPort && operation == badOperation ? "not json" : Figures(operation, port, bean);
         }
 
         public ValueTask DisposeAsync()

@@ -4,9 +4,14 @@ using MonitoringAgent.JMX.App.ApiControllers;
 using MonitoringAgent.JMX.App.Helpers;
 using MonitoringAgent.JMX.App.Models.Configuration;
 using MonitoringAgent.JMX.App.Models.JMX;
+using Newtonsoft.Json;
+using Nodinite.Agent.Core.Services;
 using Nodinite.Libraries.Contracts.MonitoringAgent.Pull;
+using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
+using System.Threading.Tasks;
 using Xunit;
 
 namespace MonitoringAgent.JMX.App.Tests
@@ -27,6 +32,7 @@ namespace MonitoringAgent.JMX.App.Tests
             Assert.Equal(new[] { "WIN-002", "WIN-002" }, errors.Select(e => e.Code));
             Assert.Contains("'Other'", errors[1].Message);
             Assert.True(AgentHost.Settings("gw", AgentHost.Host("", 1), AgentHost.Host("", 2)).IsValidConfiguration(out errors));
+            Assert.True(JsonConvert.DeserializeObject<SettingsModel>("{\"Jmxs\":[{\"Name\":\"No hosts\"}]}").IsValidConfiguration(out errors));
         }
 
         [Theory]
@@ -101,6 +107,37 @@ namespace MonitoringAgent.JMX.App.Tests
             Assert.Equal(2, Assert.Single(state.Heapsizes).Used);
             Assert.Empty(state.CpuUsages);
             Assert.Equal("down", state.Errors["cpuUsageError"].Message);
+        }
+
+        [Fact]
+        public async Task StateHolderSkipsAFailedGatewayAndDropsTheReadingsOfAFailedHost()
+        {
+            // The first gateway cannot be reached; on the second, host Bad answers its heap size
+            // with a body that is not JSON.
+            await using var gateway = new FakeGateway(FakeGateway.NotJson(2, "heapsize"));
+            SettingsModel settings = AgentHost.AfterDownGateway(AgentHost.Settings(gateway.ApiUrl, AgentHost.Host("Bad", 2), AgentHost.Host("Good", 1)));
+            var holder = new NodiniteJmxStateHolder(Service(settings), null, NullLogger<NodiniteJmxStateHolder>.Instance);
+            holder.AddOrUpdate(new NodiniteJmxState("Gw/Bad"), "Gw/Bad", new Heapsize { Used = 1 });
+
+            holder.Sync();
+
+            Assert.Equal("Gw/Good", Assert.Single(holder.Jmxs).Key);
+        }
+
+        [Fact]
+        public void DateTimesKeepTheirOffset()
+        {
+            var time = new DateTimeOffset(2026, 1, 2, 12, 0, 0, TimeSpan.FromHours(2));
+            ISettingsService<SettingsModel> settings = Service(AgentHost.Settings("gw"));
+
+            Assert.Equal(ViewsHelper.GetFormattedDateTime(time.ToUnixTimeMilliseconds(), settings), ViewsHelper.FormattedDateTime(time, settings));
+        }
+
+        private static ISettingsService<SettingsModel> Service(SettingsModel settings)
+        {
+            string path = Path.GetTempFileName();
+            File.WriteAllText(path, JsonConvert.SerializeObject(settings));
+            return new SettingsService<SettingsModel>(path);
         }
 
         [Fact]

@@ -1,6 +1,7 @@
 using MonitoringAgent.JMX.App.Models.Configuration;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
+using System;
 using System.IO;
 using System.IO.Compression;
 using System.Linq;
@@ -27,6 +28,19 @@ namespace MonitoringAgent.JMX.App.Tests
             Assert.Equal(HttpStatusCode.Unauthorized, (await host.Client(null).GetAsync("api/IsAlive")).StatusCode);
             Assert.Equal(HttpStatusCode.Unauthorized, (await host.Client("wrong").GetAsync("api/IsAlive")).StatusCode);
             Assert.Equal("true", await host.Client().GetStringAsync("api/IsAlive"));
+
+            // The key is a setting, so a deployment that sets its own refuses the shipped one.
+            Environment.SetEnvironmentVariable("ApiKey", "another key");
+            try
+            {
+                using AgentHost other = Start();
+                Assert.Equal(HttpStatusCode.Unauthorized, (await other.Client().GetAsync("api/IsAlive")).StatusCode);
+                Assert.Equal("true", await other.Client("another key").GetStringAsync("api/IsAlive"));
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("ApiKey", null);
+            }
         }
 
         [Fact]

@@ -143,7 +143,7 @@ namespace MonitoringAgent.JMX.App.ApiControllers
                             catch (Exception ex)
                             {
                                 var message = $"Error while Sync JMX details from JMX Api. API Gateway ={jmx.Name}, Host={jmxMonitor.Name}.";
-                                _logger.LogError("message " + ex.ToString());
+                                _logger.LogError(message + " " + ex.ToString());
 
                                 // The message part is used when present, otherwise the full
                                 // exception text, so the log text is never left without detail.
@@ -175,7 +175,7 @@ namespace MonitoringAgent.JMX.App.ApiControllers
                             ApplicationCount++;
                         }
 
-                
+                Source.Resources.Add(agentResource);
             }
             catch (Exception ex)
             {

@@ -126,8 +126,8 @@ namespace MonitoringAgent.JMX.App.Helpers
         }
 
         /// <summary>
-        /// Polls each configured gateway and skips it when it reports an error or not alive;
-        /// failures inside a host poll propagate and stop the remaining gateways.
+        /// Polls each configured gateway and skips it when it reports an error, is not alive or
+        /// cannot be reached; a host whose poll fails loses its readings.
         /// </summary>
         public void Sync()
         {
@@ -135,33 +135,42 @@ namespace MonitoringAgent.JMX.App.Helpers
             {
                 foreach (JmxSettings jmxApi in _settingsService.CurrentValue.Jmxs)
                 {
-                    NodiniteJmxApiHelper apiHelper = new NodiniteJmxApiHelper(jmxApi.ApiUrl);
-
-                    //Kolla först om connection emitterar IsAlive
-                    bool api_is_alive = false;
-                    var isAlive = apiHelper.IsAliveAsync();
-                    // Blocks on the async call, so Sync must not run on a context that the awaited
-                    // continuation needs.
-                    when isAliveModel = isAlive.Result;
-                    Error isAliveErrormodel = isAliveModel.Collection.Error;
-                    List<Item> _item = isAliveModel.Collection.Items;
-                    if (_item != null && _item.Count > 0)
+                    try
                     {
-                        Item item = _item[0];
-                        // Assumes the first item's Data is a boolean; any other type throws an
-                        // InvalidCastException.
-                        api_is_alive = (bool)item.Data;
-                    }
+                        NodiniteJmxApiHelper apiHelper = new NodiniteJmxApiHelper(jmxApi.ApiUrl);
 
-                    if (isAliveErrormodel == null && api_is_alive)
-                    {
-                        foreach (JmxHosts jmxHost in jmxApi.Hosts)
+                        //Kolla först om connection emitterar IsAlive
+                        bool api_is_alive = false;
+                        var isAlive = apiHelper.IsAliveAsync();
+                        // Blocks on the async call, so Sync must not run on a context that the awaited
+                        // continuation needs.
+                        when isAliveModel = isAlive.Result;
+                        Error isAliveErrormodel = isAliveModel.Collection.Error;
+                        List<Item> _item = isAliveModel.Collection.Items;
+                        if (_item != null && _item.Count > 0)
                         {
-                            GetJMXDetailsFromApiGateWay(jmxApi, apiHelper, jmxHost);
+                            Item item = _item[0];
+                            // Assumes the first item's Data is a boolean; any other type throws an
+                            // InvalidCastException.
+                            api_is_alive = (bool)item.Data;
                         }
+
+                        if (isAliveErrormodel == null && api_is_alive)
+                        {
+                            foreach (JmxHosts jmxHost in jmxApi.Hosts)
+                            {
+                                GetJMXDetailsFromApiGateWay(jmxApi, apiHelper, jmxHost);
+                            }
+                        }
+                        else
+                            continue;
                     }
-                    else
-                        continue;
+                    catch (Exception Ex)
+                    {
+                        // A gateway that cannot be reached or read is skipped like one that is not
+                        // alive, and the next gateway is still polled.
+                        _logger.LogError($"Error while checking JMX Api. API={jmxApi.Name}. Exception: " + Ex.ToString());
+                    }
                 }
             }
             catch (Exception)
@@ -225,7 +234,7 @@ namespace MonitoringAgent.JMX.App.Helpers
             {
                 string logString = $"Error while getting JMX details from JMX Api. API={jmxApi.Name}, Host={jmxHost.Name}. Exception: " + Ex.ToString();
                 _logger.LogError(logString);
-                throw ;
+                Delete(jmxName);
             }
         }
 

@@ -305,7 +305,7 @@ namespace MonitoringAgent.JMX.App.Helpers
                     inputType: FieldType.Number,
                     fieldHeader: "Error Threshold %",
                     fieldSubHeader: $"The minimum amount of free Heap in percent before an Error alert is raised",
-                    attribute: new AttrShowRequiredMaxMinOnCheckbox(checkbox: "HeapSize.Enable", max: 3600, min: 0),
+                    attribute: new AttrShowRequiredMaxMinOnCheckbox(checkbox: "HeapSize.Enable", max: 100, min: 0),
                     message: new MessageRequired()
                     {
                         Required = $"Error Threshold is required"
@@ -315,7 +315,7 @@ namespace MonitoringAgent.JMX.App.Helpers
                     inputType: FieldType.Number,
                     fieldHeader: "Warning Threshold %",
                     fieldSubHeader: $"The minimum amount of free Heap in percent before a Warning alert is raised",
-                    attribute: new AttrShowRequiredMaxMinOnCheckbox(checkbox: "HeapSize.Enable", max: 3600, min: 0),
+                    attribute: new AttrShowRequiredMaxMinOnCheckbox(checkbox: "HeapSize.Enable", max: 100, min: 0),
                     message: new MessageRequired()
                     {
                         Required = $"Warning Threshold is required"
@@ -345,7 +345,7 @@ namespace MonitoringAgent.JMX.App.Helpers
                     inputType: FieldType.Number,
                     fieldHeader: "Error Threshold %",
                     fieldSubHeader: $"When the CPU usage has been over this threshold an Error will be raised",
-                    attribute: new AttrShowRequiredMaxMinOnCheckbox(checkbox: "CpuUsage.Enable", max: 3600, min: 0),
+                    attribute: new AttrShowRequiredMaxMinOnCheckbox(checkbox: "CpuUsage.Enable", max: 100, min: 0),
                     message: new MessageRequired()
                     {
                         Required = $"Error Threshold is required"
@@ -355,7 +355,7 @@ namespace MonitoringAgent.JMX.App.Helpers
                     inputType: FieldType.Number,
                     fieldHeader: "Warning Threshold %",
                     fieldSubHeader: "When the CPU usage has been over this threshold a Warning will be raised",
-                    attribute: new AttrShowRequiredMaxMinOnCheckbox(checkbox: "CpuUsage.Enable", max: 3600, min: 0),
+                    attribute: new AttrShowRequiredMaxMinOnCheckbox(checkbox: "CpuUsage.Enable", max: 100, min: 0),
                     message: new MessageRequired()
                     {
                         Required = $"Warning Threshold is required"

@@ -32,34 +32,44 @@ namespace MonitoringAgent.JMX.App.Helpers
         /// <param name="_settingsService"></param>
         public static void Sync(Dictionary<string, NodiniteJmxState> jmxs, ISettingsService<Models.Configuration.SettingsModel> _settingsService)
         {
-            // Any failure here, including a blocked async call, ends the whole sync, so hosts
-            // after a failing gateway are not collected in this pass.
             try
             {
                 foreach (JmxSettings jmxApi in _settingsService.CurrentValue.Jmxs)
                 {
-                    NodiniteJmxApiHelper apiHelper = new NodiniteJmxApiHelper(jmxApi.ApiUrl);
-                    var isAlive = false;
-                    // Blocks on the async alive check; an exception from it surfaces wrapped in an
-                    // AggregateException.
-                    var isAliveResult = apiHelper.IsAliveAsync().Result;
-                    var isAliveError = isAliveResult.Collection.Error;
-                    var items = isAliveResult.Collection.Items;
-                    if (items != null && items.Count > 0)
+                    try
                     {
-                        var maybeIsAliveResult = items[0];
-                        // Casts the first item's Data to bool, so a non-boolean payload throws
-                        // instead of counting as not alive.
-                        isAlive = (bool)maybeIsAliveResult.Data;
-                    }
+                        NodiniteJmxApiHelper apiHelper = new NodiniteJmxApiHelper(jmxApi.ApiUrl);
+                        var isAlive = false;
+                        // Blocks on the async alive check; an exception from it surfaces wrapped in an
+                        // AggregateException.
+                        var isAliveResult = apiHelper.IsAliveAsync().Result;
+                        var isAliveError = isAliveResult.Collection.Error;
+                        var items = isAliveResult.Collection.Items;
+                        if (items != null && items.Count > 0)
+                        {
+                            var maybeIsAliveResult = items[0];
+                            // Casts the first item's Data to bool, so a non-boolean payload throws
+                            // instead of counting as not alive.
+                            isAlive = (bool)maybeIsAliveResult.Data;
+                        }
 
-                    // A gateway that reports an error or not alive is skipped silently, leaving no
-                    // entry for its hosts in the dictionary.
-                    if (isAliveError == null && isAlive)
+                        // A gateway that reports an error or not alive is skipped silently, leaving no
+                        // entry for its hosts in the dictionary.
+                        if (isAliveError == null && isAlive)
+                        {
+                            foreach (JmxHosts jmxHost in jmxApi.Hosts)
+                            {
+                                GetJMXDetailsFromApiGateWay(jmxs, jmxApi, apiHelper, jmxHost);
+                            }
+                        }
+                    }
+                    catch (Exception e)
                     {
+                        // A gateway that cannot be reached or read marks its own hosts as failed,
+                        // and the next gateway is still polled.
                         foreach (JmxHosts jmxHost in jmxApi.Hosts)
                         {
-                            GetJMXDetailsFromApiGateWay(jmxs, jmxApi, apiHelper, jmxHost);
+                            AddFailureToState(jmxs, jmxApi.Name + "/" + jmxHost.Name, e);
                         }
                     }
                 }
@@ -129,8 +139,22 @@ namespace MonitoringAgent.JMX.App.Helpers
             }
             catch (Exception e)
             {
-                throw e;
+                AddFailureToState(jmxs, name, e);
             }
+        }
+
+        /// <summary>
+        /// Records a poll that failed as an error of each of the host's resources, in place of any
+        /// entry that the host already has.
+        /// </summary>
+        private static void AddFailureToState(Dictionary<string, NodiniteJmxState> jmxs, string name, Exception e)
+        {
+            NodiniteJmxState state = new NodiniteJmxState(name);
+            var error = new IBSS.Models.Generic.Api.Collection_Json.Error { Message = e.Message };
+            state.Errors.Add("heapSizeError", error);
+            state.Errors.Add("cpuUsageError", error);
+            state.Errors.Add("VMSummaryError", error);
+            jmxs[name] = state;
         }
 
         /// <summary>
@@ -217,9 +241,9 @@ namespace MonitoringAgent.JMX.App.Helpers
 
         internal static void EvaluateCpuUsage(JmxHosts jmxHost, NodiniteJmxState jmxState, Resource cpuUsageResource, ILogger<SourceController> _logger)
         {
-            // Any recorded error, even one for another metric, skips threshold checks; the
-            // resource is changed only if its own error key is present.
-            if (jmxState.Errors.Count > 0)
+            // Only an error for processor load skips its threshold checks; errors for the other
+            // metrics leave it to be rated.
+            if (jmxState.Errors.ContainsKey("cpuUsageError"))
             {
                 if (jmxState.Errors.TryGetValue("cpuUsageError", out var error))
                 {
@@ -252,7 +276,7 @@ namespace MonitoringAgent.JMX.App.Helpers
 
         internal static void EvaluateHeapSize(JmxHosts jmxHost, NodiniteJmxState jmxState, Resource heapsizeResource, ILogger<SourceController> _logger)
         {
-            if (jmxState.Errors.Count > 0)
+            if (jmxState.Errors.ContainsKey("heapSizeError"))
             {
                 if (jmxState.Errors.TryGetValue("heapSizeError", out var error))
                 {

@@ -45,7 +45,7 @@ namespace MonitoringAgent.JMX.App.Helpers
         /// <returns></returns>
         public static string FormattedDateTime(DateTimeOffset ExecutionTime, ISettingsService<SettingsModel> settingsService)
         {
-            return ExecutionTime.DateTime.ToLocalTime().ToFormatedDateTime(settingsService.CurrentValue.CultureInfo);
+            return ExecutionTime.UtcDateTime.ToLocalTime().ToFormatedDateTime(settingsService.CurrentValue.CultureInfo);
         }
 
         /// <summary>

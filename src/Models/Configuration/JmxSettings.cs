@@ -10,9 +10,9 @@ namespace MonitoringAgent.JMX.App.Models.Configuration
         public string ApiUrl { get; set; }
         /// <summary>
         /// Host names must be unique within one configuration, ignoring case; IsValidConfiguration
-        /// skips blank names.
+        /// skips blank names. Settings that leave the list out get an empty one.
         /// </summary>
-        public System.Collections.Generic.List<JmxHosts> Hosts { get; set; }
+        public System.Collections.Generic.List<JmxHosts> Hosts { get; set; } = new();
     }
     public class JmxHosts
     {
