@@ -243,14 +243,11 @@ namespace MonitoringAgent.JMX.App.Helpers
         {
             // Only an error for processor load skips its threshold checks; errors for the other
             // metrics leave it to be rated.
-            if (jmxState.Errors.ContainsKey("cpuUsageError"))
+            if (jmxState.Errors.TryGetValue("cpuUsageError", out var error))
             {
-                if (jmxState.Errors.TryGetValue("cpuUsageError", out var error))
-                {
-                    cpuUsageResource.LogText = "Internal JMX API Error, " + error.Message;
-                    cpuUsageResource.StatusCode = ResourceStatusCode.Unavailable;
-                    _logger.LogError("Internal JMX API Error. " + error.Message);
-                }
+                cpuUsageResource.LogText = "Internal JMX API Error, " + error.Message;
+                cpuUsageResource.StatusCode = ResourceStatusCode.Unavailable;
+                _logger.LogError("Internal JMX API Error. " + error.Message);
             }
             else
             {
@@ -276,14 +273,11 @@ namespace MonitoringAgent.JMX.App.Helpers
 
         internal static void EvaluateHeapSize(JmxHosts jmxHost, NodiniteJmxState jmxState, Resource heapsizeResource, ILogger<SourceController> _logger)
         {
-            if (jmxState.Errors.ContainsKey("heapSizeError"))
+            if (jmxState.Errors.TryGetValue("heapSizeError", out var error))
             {
-                if (jmxState.Errors.TryGetValue("heapSizeError", out var error))
-                {
-                    heapsizeResource.LogText = "Internal JMX API Error, " + error.Message;
-                    heapsizeResource.StatusCode = ResourceStatusCode.Unavailable;
-                    _logger.LogError("Internal JMX API Error. " + error.Message);
-                }
+                heapsizeResource.LogText = "Internal JMX API Error, " + error.Message;
+                heapsizeResource.StatusCode = ResourceStatusCode.Unavailable;
+                _logger.LogError("Internal JMX API Error. " + error.Message);
             }
             else
             {
