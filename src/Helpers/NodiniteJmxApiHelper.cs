@@ -1,9 +1,9 @@
 using Newtonsoft.Json;
 using IBSS.Libraries.Api;
+using IBSS.Models.Generic.Api.Collection_Json;
 using System;
 using System.Net.Http;
 using System.Threading.Tasks;
-using when = IBSS.Models.Generic.Api.Collection_Json.ApiCollection;
 
 namespace MonitoringAgent.JMX.App.Helpers
 {
@@ -25,7 +25,7 @@ namespace MonitoringAgent.JMX.App.Helpers
         /// Any reply body is deserialized regardless of HTTP status, so an error status with a
         /// non-JSON body fails in DeserializeObject rather than here.
         /// </summary>
-        public async Task<when> IsAliveAsync()
+        public async Task<ApiCollection> IsAliveAsync()
         {
             try
             {
@@ -35,7 +35,7 @@ namespace MonitoringAgent.JMX.App.Helpers
                     ApiResponse apiResponse = new ApiResponse();
                     apiResponse.Body = await response.Content.ReadAsStringAsync();
 
-                    when apiCollection = JsonConvert.DeserializeObject<when>(apiResponse.Body);
+                    ApiCollection apiCollection = JsonConvert.DeserializeObject<ApiCollection>(apiResponse.Body);
 
                     return apiCollection;
                 }
@@ -46,7 +46,7 @@ namespace MonitoringAgent.JMX.App.Helpers
             }
         }
 
-        public async Task<when> GetHeapsize(string host, int port)
+        public async Task<ApiCollection> GetHeapsize(string host, int port)
         {
             try
             {
@@ -56,7 +56,7 @@ namespace MonitoringAgent.JMX.App.Helpers
                     ApiResponse apiResponse = new ApiResponse();
                     apiResponse.Body = await response.Content.ReadAsStringAsync();
 
-                    when apiCollection = JsonConvert.DeserializeObject<when>(apiResponse.Body);
+                    ApiCollection apiCollection = JsonConvert.DeserializeObject<ApiCollection>(apiResponse.Body);
 
                     return apiCollection;
                 }
@@ -67,7 +67,7 @@ namespace MonitoringAgent.JMX.App.Helpers
             }
         }
 
-        public async Task<when> GetCpuUsage(string host, int port)
+        public async Task<ApiCollection> GetCpuUsage(string host, int port)
         {
             try
             {
@@ -77,7 +77,7 @@ namespace MonitoringAgent.JMX.App.Helpers
                     ApiResponse apiResponse = new ApiResponse();
                     apiResponse.Body = await response.Content.ReadAsStringAsync();
 
-                    when apiCollection = JsonConvert.DeserializeObject<when>(apiResponse.Body);
+                    ApiCollection apiCollection = JsonConvert.DeserializeObject<ApiCollection>(apiResponse.Body);
 
                     return apiCollection;
                 }
@@ -92,7 +92,7 @@ namespace MonitoringAgent.JMX.App.Helpers
         /// Query values go into the URL unescaped, so bean names with '&amp;', '=' or spaces change
         /// the query.
         /// </summary>
-        public async Task<when> GetAll(string host, int port, string bean)
+        public async Task<ApiCollection> GetAll(string host, int port, string bean)
         {
             try
             {
@@ -103,7 +103,7 @@ namespace MonitoringAgent.JMX.App.Helpers
                     ApiResponse apiResponse = new ApiResponse();
                     apiResponse.Body = await response.Content.ReadAsStringAsync();
 
-                    when apiCollection = JsonConvert.DeserializeObject<when>(apiResponse.Body);
+                    ApiCollection apiCollection = JsonConvert.DeserializeObject<ApiCollection>(apiResponse.Body);
 
                     return apiCollection;
                 }
@@ -117,7 +117,7 @@ namespace MonitoringAgent.JMX.App.Helpers
         /// <summary>
         /// Reads the standard JVM Runtime MBean through the generic endpoint.
         /// </summary>
-        internal async Task<when> GetVMSummary(string host, int port)
+        internal async Task<ApiCollection> GetVMSummary(string host, int port)
         {
             var res = await GetAll(host, port, "java.lang:type=Runtime");
             return res;

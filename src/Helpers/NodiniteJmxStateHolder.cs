@@ -10,7 +10,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
-using when = IBSS.Models.Generic.Api.Collection_Json.ApiCollection;
 
 namespace MonitoringAgent.JMX.App.Helpers
 {
@@ -144,7 +143,7 @@ namespace MonitoringAgent.JMX.App.Helpers
                         var isAlive = apiHelper.IsAliveAsync();
                         // Blocks on the async call, so Sync must not run on a context that the awaited
                         // continuation needs.
-                        when isAliveModel = isAlive.Result;
+                        ApiCollection isAliveModel = isAlive.Result;
                         Error isAliveErrormodel = isAliveModel.Collection.Error;
                         List<Item> _item = isAliveModel.Collection.Items;
                         if (_item != null && _item.Count > 0)
@@ -186,8 +185,8 @@ namespace MonitoringAgent.JMX.App.Helpers
             try
             {
                 List<Task> tasks = new List<Task>();
-                Task<when> heapSize = null;
-                Task<when> cpuUsage = null;
+                Task<ApiCollection> heapSize = null;
+                Task<ApiCollection> cpuUsage = null;
 
                 // HeapSize and CpuUsage settings must not be null, or this throws.
                 if (jmxHost.HeapSize.Enable)
@@ -207,9 +206,9 @@ namespace MonitoringAgent.JMX.App.Helpers
                 // and rethrow failures, wrapped in AggregateException.
                 Task.WhenAll(tasks);
 
-                when heapSizeResult = null;
-                when cpuUageResult = null;
-                when VmSummaryResult = null;
+                ApiCollection heapSizeResult = null;
+                ApiCollection cpuUageResult = null;
+                ApiCollection VmSummaryResult = null;
                 if (heapSize != null)
                 {
                     heapSizeResult = heapSize.Result;
@@ -238,7 +237,7 @@ namespace MonitoringAgent.JMX.App.Helpers
             }
         }
 
-        private static void ParseApiCollectionsToJMXsObj(when heapSizeResult, when cpuUageResult, when VmSummaryResult, ref Heapsize heapsize, ref CpuUsage cpuusage, ref RunTimeVMSummary runTimeVMSummary)
+        private static void ParseApiCollectionsToJMXsObj(ApiCollection heapSizeResult, ApiCollection cpuUageResult, ApiCollection VmSummaryResult, ref Heapsize heapsize, ref CpuUsage cpuusage, ref RunTimeVMSummary runTimeVMSummary)
         {
             if (heapSizeResult != null)
             {
@@ -259,7 +258,7 @@ namespace MonitoringAgent.JMX.App.Helpers
         /// <summary>
         /// Adding a key twice throws, but each fresh state gets each key once.
         /// </summary>
-        private void AddOrUpdateErrorsDictionary(NodiniteJmxState state, when heapsizeModel, when cpuusageModel, when runTimeVMSummaryModel)
+        private void AddOrUpdateErrorsDictionary(NodiniteJmxState state, ApiCollection heapsizeModel, ApiCollection cpuusageModel, ApiCollection runTimeVMSummaryModel)
         {
             if (heapsizeModel != null && heapsizeModel.Collection.Error != null)
             {
