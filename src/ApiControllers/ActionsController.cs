@@ -297,9 +297,9 @@ namespace MonitoringAgent.JMX.App.ApiControllers
         /// host with the given display name, both compared without regard to case; the first such
         /// instance wins.
         /// </summary>
-        private Models.Configuration.JmxSettings GetJmxInstance(string resourceName, string jmxConfigDisplayName, string hostDisplayName)
+        private JmxSettings GetJmxInstance(string resourceName, string jmxConfigDisplayName, string hostDisplayName)
         {
-            Models.Configuration.JmxSettings jmxInstance = _settingsService.CurrentValue.Jmxs.FirstOrDefault(jmx => jmx.Hosts.Any(h => h.Name.Compare(hostDisplayName, true) && jmx.Name.Compare(jmxConfigDisplayName, true)));
+            JmxSettings jmxInstance = _settingsService.CurrentValue.Jmxs.FirstOrDefault(jmx => jmx.Hosts.Any(h => h.Name.Compare(hostDisplayName, true) && jmx.Name.Compare(jmxConfigDisplayName, true)));
             return jmxInstance;
         }
     }

@@ -40,7 +40,7 @@ namespace MonitoringAgent.JMX.App.ApiControllers
         {
             RemoteConfiguration remoteConfiguration = new RemoteConfiguration();
 
-            Models.Configuration.SettingsModel sm = _settingsService.CurrentValue;
+            SettingsModel sm = _settingsService.CurrentValue;
 
             // The whole settings model is sent as compact JSON together with its schema, so the
             // remote editor can validate against the schema.

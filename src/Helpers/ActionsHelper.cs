@@ -24,7 +24,7 @@ namespace MonitoringAgent.JMX.App.Helpers
         /// The filter is compared against category names; an empty or unknown filter falls through
         /// every branch and yields an empty list.
         /// </summary>
-        public static List<IBSS.Models.Generic.Mustache.Actions.Action> GetActions(string filter = "")
+        public static List<Action> GetActions(string filter = "")
         {
             List<Action> actions = new List<Action>();
             

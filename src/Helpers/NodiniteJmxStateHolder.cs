@@ -19,7 +19,7 @@ namespace MonitoringAgent.JMX.App.Helpers
     /// </summary>
     public class NodiniteJmxStateHolder
     {
-        private readonly Microsoft.Extensions.Logging.ILogger<NodiniteJmxStateHolder> _logger;
+        private readonly ILogger<NodiniteJmxStateHolder> _logger;
         private readonly ISettingsService<SettingsModel> _settingsService;
         private readonly IBackgroundTaskQueue _taskQueue;
         /// <summary>
@@ -29,7 +29,7 @@ namespace MonitoringAgent.JMX.App.Helpers
         private int _maxSizeOfValues = 1;
         public Dictionary<string, NodiniteJmxState> Jmxs { get; set; }
 
-        public NodiniteJmxStateHolder(ISettingsService<SettingsModel> settingsService, IBackgroundTaskQueue taskQueue, Microsoft.Extensions.Logging.ILogger<NodiniteJmxStateHolder> logger)
+        public NodiniteJmxStateHolder(ISettingsService<SettingsModel> settingsService, IBackgroundTaskQueue taskQueue, ILogger<NodiniteJmxStateHolder> logger)
         {
             this._logger = logger;
             this._taskQueue = taskQueue;

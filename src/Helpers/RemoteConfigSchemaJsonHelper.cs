@@ -159,7 +159,7 @@ namespace MonitoringAgent.JMX.App.Helpers
                         ErrorThresholdInPercentage = 0,
                         WarningThresholdInPercentage = 0
                     },
-                    CpuUsage = new Models.Configuration.JmxCpuUSageSettings()
+                    CpuUsage = new JmxCpuUSageSettings()
                     {
                         Enable = true,
                         ErrorThreshold = 0,

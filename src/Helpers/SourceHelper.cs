@@ -1,3 +1,4 @@
+using IBSS.Models.Generic.Api.Collection_Json;
 using Microsoft.Extensions.Logging;
 
 using MonitoringAgent.JMX.App.ApiControllers;
@@ -30,7 +31,7 @@ namespace MonitoringAgent.JMX.App.Helpers
         /// </summary>
         /// <param name="jmxs"></param>
         /// <param name="_settingsService"></param>
-        public static void Sync(Dictionary<string, NodiniteJmxState> jmxs, ISettingsService<Models.Configuration.SettingsModel> _settingsService)
+        public static void Sync(Dictionary<string, NodiniteJmxState> jmxs, ISettingsService<SettingsModel> _settingsService)
         {
             try
             {
@@ -88,8 +89,8 @@ namespace MonitoringAgent.JMX.App.Helpers
             try
             {
                 List<Task> jmxTasks = new List<Task>();
-                Task<IBSS.Models.Generic.Api.Collection_Json.ApiCollection> heapsizeTask = null;
-                Task<IBSS.Models.Generic.Api.Collection_Json.ApiCollection> cpuUsageTask = null;
+                Task<ApiCollection> heapsizeTask = null;
+                Task<ApiCollection> cpuUsageTask = null;
                 // Heap size and processor load are fetched only when enabled; the runtime summary
                 // is always requested.
                 if (jmxHost.HeapSize.Enable)
@@ -108,9 +109,9 @@ namespace MonitoringAgent.JMX.App.Helpers
                 // blocks on its own task instead.
                 Task.WhenAll(jmxTasks);
 
-                IBSS.Models.Generic.Api.Collection_Json.ApiCollection heapSizeResult = null;
-                IBSS.Models.Generic.Api.Collection_Json.ApiCollection cpuUageResult = null;
-                IBSS.Models.Generic.Api.Collection_Json.ApiCollection VmSummaryResult = null;
+                ApiCollection heapSizeResult = null;
+                ApiCollection cpuUageResult = null;
+                ApiCollection VmSummaryResult = null;
                 Heapsize heapsize = null;
                 CpuUsage cpuusage = null;
                 RunTimeVMSummary runTimeVMSummary = null;
@@ -150,7 +151,7 @@ namespace MonitoringAgent.JMX.App.Helpers
         private static void AddFailureToState(Dictionary<string, NodiniteJmxState> jmxs, string name, Exception e)
         {
             NodiniteJmxState state = new NodiniteJmxState(name);
-            var error = new IBSS.Models.Generic.Api.Collection_Json.Error { Message = e.Message };
+            var error = new Error { Message = e.Message };
             state.Errors.Add("heapSizeError", error);
             state.Errors.Add("cpuUsageError", error);
             state.Errors.Add("VMSummaryError", error);
@@ -191,7 +192,7 @@ namespace MonitoringAgent.JMX.App.Helpers
         /// <summary>
         /// Each out value stays null when its collection was not requested.
         /// </summary>
-        private static void ParseApiCollectionsToJMXsObj(IBSS.Models.Generic.Api.Collection_Json.ApiCollection heapSizeResult, IBSS.Models.Generic.Api.Collection_Json.ApiCollection cpuUageResult, IBSS.Models.Generic.Api.Collection_Json.ApiCollection VmSummaryResult, out Heapsize heapsize, out CpuUsage cpuusage, out RunTimeVMSummary runTimeVMSummary)
+        private static void ParseApiCollectionsToJMXsObj(ApiCollection heapSizeResult, ApiCollection cpuUageResult, ApiCollection VmSummaryResult, out Heapsize heapsize, out CpuUsage cpuusage, out RunTimeVMSummary runTimeVMSummary)
         {
             heapsize = null;
             cpuusage = null;
@@ -221,7 +222,7 @@ namespace MonitoringAgent.JMX.App.Helpers
         /// <param name="heapsizeModel"></param>
         /// <param name="cpuusageModel"></param>
         /// <param name="runTimeVMSummaryModel"></param>
-        private static void AddErrorsToState(NodiniteJmxState state, IBSS.Models.Generic.Api.Collection_Json.ApiCollection heapsizeModel, IBSS.Models.Generic.Api.Collection_Json.ApiCollection cpuusageModel, IBSS.Models.Generic.Api.Collection_Json.ApiCollection runTimeVMSummaryModel)
+        private static void AddErrorsToState(NodiniteJmxState state, ApiCollection heapsizeModel, ApiCollection cpuusageModel, ApiCollection runTimeVMSummaryModel)
         {
             if (heapsizeModel != null && heapsizeModel.Collection.Error != null)
             {

@@ -23,7 +23,7 @@ namespace MonitoringAgent.JMX.App.Helpers
             // Input is milliseconds, e.g. 252000 gives 4 minutes 12 seconds before flooring and
             // formatting.
             TimeSpan timeSpan = TimeSpan.FromMilliseconds(time);
-            return IBSS.Libraries.Common.Generic.TimeSpans.Floor(timeSpan, 1).ToReadableString(1, IBSS.Libraries.Common.Generic.TimeSpans.DisplayFormat.Short);
+            return TimeSpans.Floor(timeSpan, 1).ToReadableString(1, TimeSpans.DisplayFormat.Short);
         }
 
         /// <summary>
