@@ -261,7 +261,7 @@ namespace MonitoringAgent.JMX.App.ApiControllers
                         // The operating system MBean and the VM summary are fetched one after the
                         // other through the instance's own API URL; a failure in either one falls
                         // through to the error template.
-                        operatingSystemApiCollection = await apiHelper.GetAll(host.Host, host.Port, "java.lang:type=OperatingSystem");
+                        operatingSystemApiCollection = await apiHelper.GetAll(host.Host, host.Port, JmxBeans.OPERATINGSYSTEM);
                         OperatingSystem operatingSystem = operatingSystemApiCollection.ToObject<OperatingSystem>();
 
                         runTimeVMSummaryApiCollection = await apiHelper.GetVMSummary(host.Host, host.Port);

@@ -134,8 +134,8 @@ namespace MonitoringAgent.JMX.App.Helpers
         {
             if (host.CpuUsage != null)
             {
-                JmxEditThreSholdViewModel.ErrorThresholdDescription = "When the CPU usage has been over this threshold an Error will be raised";
-                JmxEditThreSholdViewModel.WarningThresholdDescription = "When the CPU usage has been over this threshold a Warning will be raised";
+                JmxEditThreSholdViewModel.ErrorThresholdDescription = Constants.ErrorCpuUsageDescription;
+                JmxEditThreSholdViewModel.WarningThresholdDescription = Constants.WarningCpuUsageDescription;
                 JmxEditThreSholdViewModel.JmxCategoryName = categoryName;
                 CountThreshold.ErrorThreshold = host.CpuUsage.ErrorThreshold;
                 CountThreshold.WarningThreshold = host.CpuUsage.WarningThreshold;
@@ -150,8 +150,8 @@ namespace MonitoringAgent.JMX.App.Helpers
         {
             if (host.HeapSize != null)
             {
-                JmxEditThreSholdViewModel.ErrorThresholdDescription = "The minimum amount of free Heap in percent before an Error alert is raised";
-                JmxEditThreSholdViewModel.WarningThresholdDescription = "The minimum amount of free Heap in percent before a Warning alert is raised";
+                JmxEditThreSholdViewModel.ErrorThresholdDescription = Constants.ErrorHeapSizeDescription;
+                JmxEditThreSholdViewModel.WarningThresholdDescription = Constants.WarningHeapSizeDescription;
                 JmxEditThreSholdViewModel.JmxCategoryName = categoryName;
                 CountThreshold.ErrorThreshold = host.HeapSize.ErrorThresholdInPercentage;
                 CountThreshold.WarningThreshold = host.HeapSize.WarningThresholdInPercentage;

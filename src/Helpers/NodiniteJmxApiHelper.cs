@@ -1,6 +1,7 @@
 using Newtonsoft.Json;
 using IBSS.Libraries.Api;
 using IBSS.Models.Generic.Api.Collection_Json;
+using MonitoringAgent.JMX.App.Models.Configuration;
 using System;
 using System.Net.Http;
 using System.Threading.Tasks;
@@ -119,7 +120,7 @@ namespace MonitoringAgent.JMX.App.Helpers
         /// </summary>
         internal async Task<ApiCollection> GetVMSummary(string host, int port)
         {
-            var res = await GetAll(host, port, "java.lang:type=Runtime");
+            var res = await GetAll(host, port, JmxBeans.RUNTIME);
             return res;
         }
     }

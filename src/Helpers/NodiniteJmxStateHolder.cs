@@ -262,15 +262,15 @@ namespace MonitoringAgent.JMX.App.Helpers
         {
             if (heapsizeModel != null && heapsizeModel.Collection.Error != null)
             {
-                state.Errors.Add("heapSizeError", heapsizeModel.Collection.Error);
+                state.Errors.Add(Constants.HeapSizeKey, heapsizeModel.Collection.Error);
             }
             if (cpuusageModel != null && cpuusageModel.Collection.Error != null)
             {
-                state.Errors.Add("cpuUsageError", cpuusageModel.Collection.Error);
+                state.Errors.Add(Constants.CpuUsageKey, cpuusageModel.Collection.Error);
             }
             if (runTimeVMSummaryModel != null && runTimeVMSummaryModel.Collection.Error != null)
             {
-                state.Errors.Add("VMSummaryError", runTimeVMSummaryModel.Collection.Error);
+                state.Errors.Add(Constants.VMSummaryKey, runTimeVMSummaryModel.Collection.Error);
             }
         }
     }

@@ -304,7 +304,7 @@ namespace MonitoringAgent.JMX.App.Helpers
                     inputModel: $"HeapSize.ErrorThresholdInPercentage",
                     inputType: FieldType.Number,
                     fieldHeader: "Error Threshold %",
-                    fieldSubHeader: $"The minimum amount of free Heap in percent before an Error alert is raised",
+                    fieldSubHeader: Constants.ErrorHeapSizeDescription,
                     attribute: new AttrShowRequiredMaxMinOnCheckbox(checkbox: "HeapSize.Enable", max: 100, min: 0),
                     message: new MessageRequired()
                     {
@@ -314,7 +314,7 @@ namespace MonitoringAgent.JMX.App.Helpers
                     inputModel: $"HeapSize.WarningThresholdInPercentage",
                     inputType: FieldType.Number,
                     fieldHeader: "Warning Threshold %",
-                    fieldSubHeader: $"The minimum amount of free Heap in percent before a Warning alert is raised",
+                    fieldSubHeader: Constants.WarningHeapSizeDescription,
                     attribute: new AttrShowRequiredMaxMinOnCheckbox(checkbox: "HeapSize.Enable", max: 100, min: 0),
                     message: new MessageRequired()
                     {
@@ -344,7 +344,7 @@ namespace MonitoringAgent.JMX.App.Helpers
                     inputModel: $"CpuUsage.ErrorThreshold",
                     inputType: FieldType.Number,
                     fieldHeader: "Error Threshold %",
-                    fieldSubHeader: $"When the CPU usage has been over this threshold an Error will be raised",
+                    fieldSubHeader: Constants.ErrorCpuUsageDescription,
                     attribute: new AttrShowRequiredMaxMinOnCheckbox(checkbox: "CpuUsage.Enable", max: 100, min: 0),
                     message: new MessageRequired()
                     {
@@ -354,7 +354,7 @@ namespace MonitoringAgent.JMX.App.Helpers
                     inputModel: $"CpuUsage.WarningThreshold",
                     inputType: FieldType.Number,
                     fieldHeader: "Warning Threshold %",
-                    fieldSubHeader: "When the CPU usage has been over this threshold a Warning will be raised",
+                    fieldSubHeader: Constants.WarningCpuUsageDescription,
                     attribute: new AttrShowRequiredMaxMinOnCheckbox(checkbox: "CpuUsage.Enable", max: 100, min: 0),
                     message: new MessageRequired()
                     {

@@ -152,9 +152,9 @@ namespace MonitoringAgent.JMX.App.Helpers
         {
             NodiniteJmxState state = new NodiniteJmxState(name);
             var error = new Error { Message = e.Message };
-            state.Errors.Add("heapSizeError", error);
-            state.Errors.Add("cpuUsageError", error);
-            state.Errors.Add("VMSummaryError", error);
+            state.Errors.Add(Constants.HeapSizeKey, error);
+            state.Errors.Add(Constants.CpuUsageKey, error);
+            state.Errors.Add(Constants.VMSummaryKey, error);
             jmxs[name] = state;
         }
 
@@ -226,17 +226,17 @@ namespace MonitoringAgent.JMX.App.Helpers
         {
             if (heapsizeModel != null && heapsizeModel.Collection.Error != null)
             {
-                state.Errors.Add("heapSizeError", heapsizeModel.Collection.Error);
+                state.Errors.Add(Constants.HeapSizeKey, heapsizeModel.Collection.Error);
             }
 
             if (cpuusageModel != null && cpuusageModel.Collection.Error != null)
             {
-                state.Errors.Add("cpuUsageError", cpuusageModel.Collection.Error);
+                state.Errors.Add(Constants.CpuUsageKey, cpuusageModel.Collection.Error);
             }
 
             if (runTimeVMSummaryModel != null && runTimeVMSummaryModel.Collection.Error != null)
             {
-                state.Errors.Add("VMSummaryError", runTimeVMSummaryModel.Collection.Error);
+                state.Errors.Add(Constants.VMSummaryKey, runTimeVMSummaryModel.Collection.Error);
             }
         }
 
@@ -244,7 +244,7 @@ namespace MonitoringAgent.JMX.App.Helpers
         {
             // Only an error for processor load skips its threshold checks; errors for the other
             // metrics leave it to be rated.
-            if (jmxState.Errors.TryGetValue("cpuUsageError", out var error))
+            if (jmxState.Errors.TryGetValue(Constants.CpuUsageKey, out var error))
             {
                 cpuUsageResource.LogText = "Internal JMX API Error, " + error.Message;
                 cpuUsageResource.StatusCode = ResourceStatusCode.Unavailable;
@@ -274,7 +274,7 @@ namespace MonitoringAgent.JMX.App.Helpers
 
         internal static void EvaluateHeapSize(JmxHosts jmxHost, NodiniteJmxState jmxState, Resource heapsizeResource, ILogger<SourceController> _logger)
         {
-            if (jmxState.Errors.TryGetValue("heapSizeError", out var error))
+            if (jmxState.Errors.TryGetValue(Constants.HeapSizeKey, out var error))
             {
                 heapsizeResource.LogText = "Internal JMX API Error, " + error.Message;
                 heapsizeResource.StatusCode = ResourceStatusCode.Unavailable;
@@ -308,7 +308,7 @@ namespace MonitoringAgent.JMX.App.Helpers
         {
             if (jmxState.Errors.Count > 0)
             {
-                if (jmxState.Errors.TryGetValue("VMSummaryError", out var error))
+                if (jmxState.Errors.TryGetValue(Constants.VMSummaryKey, out var error))
                 {
                     hostResource.LogText = "Internal JMX API Error, " + error.Message;
                     hostResource.StatusCode = ResourceStatusCode.Unavailable;
@@ -324,13 +324,13 @@ namespace MonitoringAgent.JMX.App.Helpers
         internal static void SetResourceAsUnavilable(Resource hostResource, Resource heapsizeResource, Resource cpuUsageResource, string exMessage)
         {
             hostResource.StatusCode = ResourceStatusCode.Unavailable;
-            hostResource.LogText = "Error fetching response from JMX API.. Exception: " + exMessage;
+            hostResource.LogText = Constants.JMXAPI_FAILEDMESSAGE + ". Exception: " + exMessage;
 
             heapsizeResource.StatusCode = ResourceStatusCode.Unavailable;
-            heapsizeResource.LogText = "Error fetching response from JMX API.. Exception: " + exMessage;
+            heapsizeResource.LogText = Constants.JMXAPI_FAILEDMESSAGE + ". Exception: " + exMessage;
 
             cpuUsageResource.StatusCode = ResourceStatusCode.Unavailable;
-            cpuUsageResource.LogText = "Error fetching response from JMX API.. Exception: " + exMessage;
+            cpuUsageResource.LogText = Constants.JMXAPI_FAILEDMESSAGE + ". Exception: " + exMessage;
         }
     }
 }

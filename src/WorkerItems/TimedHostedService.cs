@@ -45,7 +45,7 @@ namespace MonitoringAgent.JMX.App.WorkerItems
 
             // A due time of zero runs DoWork at once on start, then once per period.
             _timer = new Timer(DoWork, null, TimeSpan.Zero,
-                TimeSpan.FromHours(30));
+                TimeSpan.FromHours(Constants.POLLINGINTERVAL));
             return Task.CompletedTask;
         }
 
