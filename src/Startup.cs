@@ -75,7 +75,7 @@ namespace MonitoringAgent.JMX.App
 			services.TryAddSingleton<IHttpContextAccessor, HttpContextAccessor>();
 
 
-			services.AddTransient<IGetApiKeyQuery>(imgaq => new InMemoryGetApiKeyQuery(true, Configuration["ApiKey"]));
+			services.AddTransient<IGetApiKeyQuery>(s => new InMemoryGetApiKeyQuery(true, Configuration["ApiKey"]));
 
 			services.AddControllersWithViews()
 				.AddRazorRuntimeCompilation();

@@ -152,7 +152,7 @@ namespace MonitoringAgent.JMX.App.ApiControllers
                                 else
                                     message = $"{message}. Exception: {ex.ToString()}";
 
-                                SourceHelper.SetResourceAsUnavilable(resourceHost, resourceHeap, resourceCpu, message);
+                                SourceHelper.SetResourceAsUnavailable(resourceHost, resourceHeap, resourceCpu, message);
                             }
 
 

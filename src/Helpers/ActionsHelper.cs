@@ -130,15 +130,15 @@ namespace MonitoringAgent.JMX.App.Helpers
         /// Leaves the view model and threshold untouched when CPU monitoring is not configured for
         /// the host.
         /// </summary>
-        internal static void EditCpuUsageThreshold(string categoryName, CountThreshold CountThreshold, JmxEditViewModel JmxEditThreSholdViewModel, JmxHosts host)
+        internal static void EditCpuUsageThreshold(string categoryName, CountThreshold countThreshold, JmxEditViewModel jmxEditViewModel, JmxHosts host)
         {
             if (host.CpuUsage != null)
             {
-                JmxEditThreSholdViewModel.ErrorThresholdDescription = Constants.ErrorCpuUsageDescription;
-                JmxEditThreSholdViewModel.WarningThresholdDescription = Constants.WarningCpuUsageDescription;
-                JmxEditThreSholdViewModel.JmxCategoryName = categoryName;
-                CountThreshold.ErrorThreshold = host.CpuUsage.ErrorThreshold;
-                CountThreshold.WarningThreshold = host.CpuUsage.WarningThreshold;
+                jmxEditViewModel.ErrorThresholdDescription = Constants.ErrorCpuUsageDescription;
+                jmxEditViewModel.WarningThresholdDescription = Constants.WarningCpuUsageDescription;
+                jmxEditViewModel.JmxCategoryName = categoryName;
+                countThreshold.ErrorThreshold = host.CpuUsage.ErrorThreshold;
+                countThreshold.WarningThreshold = host.CpuUsage.WarningThreshold;
             }
         }
 
@@ -146,15 +146,15 @@ namespace MonitoringAgent.JMX.App.Helpers
         /// Heap thresholds are percentages of free heap, unlike CPU thresholds, which are plain
         /// values with the same field names.
         /// </summary>
-        internal static void EditHeapSizeThreshold(string categoryName, CountThreshold CountThreshold, JmxEditViewModel JmxEditThreSholdViewModel, JmxHosts host)
+        internal static void EditHeapSizeThreshold(string categoryName, CountThreshold countThreshold, JmxEditViewModel jmxEditViewModel, JmxHosts host)
         {
             if (host.HeapSize != null)
             {
-                JmxEditThreSholdViewModel.ErrorThresholdDescription = Constants.ErrorHeapSizeDescription;
-                JmxEditThreSholdViewModel.WarningThresholdDescription = Constants.WarningHeapSizeDescription;
-                JmxEditThreSholdViewModel.JmxCategoryName = categoryName;
-                CountThreshold.ErrorThreshold = host.HeapSize.ErrorThresholdInPercentage;
-                CountThreshold.WarningThreshold = host.HeapSize.WarningThresholdInPercentage;
+                jmxEditViewModel.ErrorThresholdDescription = Constants.ErrorHeapSizeDescription;
+                jmxEditViewModel.WarningThresholdDescription = Constants.WarningHeapSizeDescription;
+                jmxEditViewModel.JmxCategoryName = categoryName;
+                countThreshold.ErrorThreshold = host.HeapSize.ErrorThresholdInPercentage;
+                countThreshold.WarningThreshold = host.HeapSize.WarningThresholdInPercentage;
             }
         }
 
@@ -162,12 +162,12 @@ namespace MonitoringAgent.JMX.App.Helpers
         /// Copies edited values back onto the host settings; nothing happens if the host has no CPU
         /// section.
         /// </summary>
-        internal static void UpdateCpuUsageThreshold(CountThreshold CountThreshold, JmxHosts host)
+        internal static void UpdateCpuUsageThreshold(CountThreshold countThreshold, JmxHosts host)
         {
             if (host.CpuUsage != null)
             {
-                host.CpuUsage.ErrorThreshold = CountThreshold.ErrorThreshold;
-                host.CpuUsage.WarningThreshold = CountThreshold.WarningThreshold;
+                host.CpuUsage.ErrorThreshold = countThreshold.ErrorThreshold;
+                host.CpuUsage.WarningThreshold = countThreshold.WarningThreshold;
             }
         }
 
@@ -175,12 +175,12 @@ namespace MonitoringAgent.JMX.App.Helpers
         /// The edited values are written into the percentage fields, matching what
         /// EditHeapSizeThreshold reads out.
         /// </summary>
-        internal static void UpdateHeapSizeThreshold(CountThreshold CountThreshold, JmxHosts host)
+        internal static void UpdateHeapSizeThreshold(CountThreshold countThreshold, JmxHosts host)
         {
             if (host.HeapSize != null)
             {
-                host.HeapSize.ErrorThresholdInPercentage = CountThreshold.ErrorThreshold;
-                host.HeapSize.WarningThresholdInPercentage = CountThreshold.WarningThreshold;
+                host.HeapSize.ErrorThresholdInPercentage = countThreshold.ErrorThreshold;
+                host.HeapSize.WarningThresholdInPercentage = countThreshold.WarningThreshold;
             }
         }
     }

@@ -145,10 +145,10 @@ namespace MonitoringAgent.JMX.App.Helpers
                         // continuation needs.
                         ApiCollection isAliveModel = isAlive.Result;
                         Error isAliveErrormodel = isAliveModel.Collection.Error;
-                        List<Item> _item = isAliveModel.Collection.Items;
-                        if (_item != null && _item.Count > 0)
+                        List<Item> items = isAliveModel.Collection.Items;
+                        if (items != null && items.Count > 0)
                         {
-                            Item item = _item[0];
+                            Item item = items[0];
                             // Assumes the first item's Data is a boolean; any other type throws an
                             // InvalidCastException.
                             api_is_alive = (bool)item.Data;
@@ -207,7 +207,7 @@ namespace MonitoringAgent.JMX.App.Helpers
                 Task.WhenAll(tasks);
 
                 ApiCollection heapSizeResult = null;
-                ApiCollection cpuUageResult = null;
+                ApiCollection cpuUsageResult = null;
                 ApiCollection VmSummaryResult = null;
                 if (heapSize != null)
                 {
@@ -215,7 +215,7 @@ namespace MonitoringAgent.JMX.App.Helpers
                 }
                 if (cpuUsage != null)
                 {
-                    cpuUageResult = cpuUsage.Result;
+                    cpuUsageResult = cpuUsage.Result;
                 }
                 VmSummaryResult = vmSummary.Result;
 
@@ -225,8 +225,8 @@ namespace MonitoringAgent.JMX.App.Helpers
                 NodiniteJmxState jmxState = new NodiniteJmxState(jmxName);
                 // A fresh state carries only this poll's errors; AddOrUpdate copies them onto any
                 // stored entry.
-                AddOrUpdateErrorsDictionary(jmxState, heapSizeResult, cpuUageResult, VmSummaryResult);
-                ParseApiCollectionsToJMXsObj(heapSizeResult, cpuUageResult, VmSummaryResult, ref heapsizeModel, ref cpuUsageModel, ref runTimeVMSummaryModel);
+                AddOrUpdateErrorsDictionary(jmxState, heapSizeResult, cpuUsageResult, VmSummaryResult);
+                ParseApiCollectionsToJMXsObj(heapSizeResult, cpuUsageResult, VmSummaryResult, ref heapsizeModel, ref cpuUsageModel, ref runTimeVMSummaryModel);
                 AddOrUpdate(jmxState, jmxName, heapsizeModel, cpuUsageModel, runTimeVMSummaryModel);
             }
             catch (Exception Ex)
@@ -237,16 +237,16 @@ namespace MonitoringAgent.JMX.App.Helpers
             }
         }
 
-        private static void ParseApiCollectionsToJMXsObj(ApiCollection heapSizeResult, ApiCollection cpuUageResult, ApiCollection VmSummaryResult, ref Heapsize heapsize, ref CpuUsage cpuusage, ref RunTimeVMSummary runTimeVMSummary)
+        private static void ParseApiCollectionsToJMXsObj(ApiCollection heapSizeResult, ApiCollection cpuUsageResult, ApiCollection VmSummaryResult, ref Heapsize heapsize, ref CpuUsage cpuusage, ref RunTimeVMSummary runTimeVMSummary)
         {
             if (heapSizeResult != null)
             {
                 heapsize = heapSizeResult.ToObject<Heapsize>();
             }
 
-            if (cpuUageResult != null)
+            if (cpuUsageResult != null)
             {
-                cpuusage = cpuUageResult.ToObject<CpuUsage>();
+                cpuusage = cpuUsageResult.ToObject<CpuUsage>();
             }
 
             if (VmSummaryResult != null)

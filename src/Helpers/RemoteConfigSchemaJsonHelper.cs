@@ -217,12 +217,12 @@ namespace MonitoringAgent.JMX.App.Helpers
             schemaContainers.AddSchemaInContainer(
                 tabName: "tabMemory",
                 tabHeaderHtml: "<span><i class=\"fa fa-fw fa-memory\" title=\"Memory thresholds\"></i></span> Heap Size",
-                schemaInputs: HeapSizeConfigSchedma());
+                schemaInputs: HeapSizeConfigSchema());
 
             schemaContainers.AddSchemaInContainer(
                 tabName: "tabCPU",
                 tabHeaderHtml: "<span><i class=\"fa fa-fw fa-microchip\" title=\"CPU thresholds\"></i></span> CPU",
-                schemaInputs: CpuUsageConfigSchedma());
+                schemaInputs: CpuUsageConfigSchema());
 
             schemaInputs.Add(item: schemaContainers);
 
@@ -289,7 +289,7 @@ namespace MonitoringAgent.JMX.App.Helpers
         /// Each threshold names "HeapSize.Enable" as its checkbox, so that string must stay
         /// identical to the Enable input's model above it.
         /// </summary>
-        private static List<ISchema> HeapSizeConfigSchedma()
+        private static List<ISchema> HeapSizeConfigSchema()
         {
             var schemaInputs = new List<ISchema>
             {
@@ -329,7 +329,7 @@ namespace MonitoringAgent.JMX.App.Helpers
         /// The thresholds depend on "CpuUsage.Enable" by path, so renaming the checkbox model means
         /// updating both threshold attributes too.
         /// </summary>
-        private static List<ISchema> CpuUsageConfigSchedma()
+        private static List<ISchema> CpuUsageConfigSchema()
         {
             var schemaInputs = new List<ISchema>
             {

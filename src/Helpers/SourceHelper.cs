@@ -110,7 +110,7 @@ namespace MonitoringAgent.JMX.App.Helpers
                 Task.WhenAll(jmxTasks);
 
                 ApiCollection heapSizeResult = null;
-                ApiCollection cpuUageResult = null;
+                ApiCollection cpuUsageResult = null;
                 ApiCollection VmSummaryResult = null;
                 Heapsize heapsize = null;
                 CpuUsage cpuusage = null;
@@ -122,7 +122,7 @@ namespace MonitoringAgent.JMX.App.Helpers
 
                 if (cpuUsageTask != null)
                 {
-                    cpuUageResult = cpuUsageTask.Result;
+                    cpuUsageResult = cpuUsageTask.Result;
                 }
 
                 // VmSummaryTask is always assigned above, so this check always passes.
@@ -134,8 +134,8 @@ namespace MonitoringAgent.JMX.App.Helpers
                 // Errors are recorded before parsing so evaluation can tell gateway failures apart
                 // from missing data.
                 NodiniteJmxState state = new NodiniteJmxState(name);
-                AddErrorsToState(state, heapSizeResult, cpuUageResult, VmSummaryResult);
-                ParseApiCollectionsToJMXsObj(heapSizeResult, cpuUageResult, VmSummaryResult, out heapsize, out cpuusage, out runTimeVMSummary);
+                AddErrorsToState(state, heapSizeResult, cpuUsageResult, VmSummaryResult);
+                ParseApiCollectionsToJMXsObj(heapSizeResult, cpuUsageResult, VmSummaryResult, out heapsize, out cpuusage, out runTimeVMSummary);
                 Add(jmxs, state, name, heapsize, cpuusage, runTimeVMSummary);
             }
             catch (Exception e)
@@ -192,7 +192,7 @@ namespace MonitoringAgent.JMX.App.Helpers
         /// <summary>
         /// Each out value stays null when its collection was not requested.
         /// </summary>
-        private static void ParseApiCollectionsToJMXsObj(ApiCollection heapSizeResult, ApiCollection cpuUageResult, ApiCollection VmSummaryResult, out Heapsize heapsize, out CpuUsage cpuusage, out RunTimeVMSummary runTimeVMSummary)
+        private static void ParseApiCollectionsToJMXsObj(ApiCollection heapSizeResult, ApiCollection cpuUsageResult, ApiCollection VmSummaryResult, out Heapsize heapsize, out CpuUsage cpuusage, out RunTimeVMSummary runTimeVMSummary)
         {
             heapsize = null;
             cpuusage = null;
@@ -203,9 +203,9 @@ namespace MonitoringAgent.JMX.App.Helpers
                 heapsize = heapSizeResult.ToObject<Heapsize>();
             }
 
-            if (cpuUageResult != null)
+            if (cpuUsageResult != null)
             {
-                cpuusage = cpuUageResult.ToObject<CpuUsage>();
+                cpuusage = cpuUsageResult.ToObject<CpuUsage>();
             }
 
             if (VmSummaryResult != null)
@@ -321,7 +321,7 @@ namespace MonitoringAgent.JMX.App.Helpers
         /// Used when the gateway call itself fails, marking all three resources unavailable with
         /// the same message.
         /// </summary>
-        internal static void SetResourceAsUnavilable(Resource hostResource, Resource heapsizeResource, Resource cpuUsageResource, string exMessage)
+        internal static void SetResourceAsUnavailable(Resource hostResource, Resource heapsizeResource, Resource cpuUsageResource, string exMessage)
         {
             hostResource.StatusCode = ResourceStatusCode.Unavailable;
             hostResource.LogText = Constants.JMXAPI_FAILEDMESSAGE + ". Exception: " + exMessage;
