@@ -63,10 +63,9 @@ namespace MonitoringAgent.JMX.App.ApiControllers
             // execute template.
             var result = await _viewRenderService.RenderToStringAsync(template, model);
 
-            var templateString = result;
             List<object> templateDataList = new()
             {
-                templateString
+                result
             };
             collection.Template = new Template()
             {

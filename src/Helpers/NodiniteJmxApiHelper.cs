@@ -120,8 +120,7 @@ namespace MonitoringAgent.JMX.App.Helpers
         /// </summary>
         internal async Task<ApiCollection> GetVMSummary(string host, int port)
         {
-            var res = await GetAll(host, port, JmxBeans.RUNTIME);
-            return res;
+            return await GetAll(host, port, JmxBeans.RUNTIME);
         }
     }
 }

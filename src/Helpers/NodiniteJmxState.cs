@@ -79,8 +79,7 @@ namespace MonitoringAgent.JMX.App.Helpers
             if (CpuUsages.Count > 0)
             {
                 // Readings of -1 are excluded from the sum but still counted in the divisor.
-                var x = CpuUsages.Where(p => p.ProcessCpuLoad != -1).Sum(hs => hs.ProcessCpuLoad);
-                CpuLoad = x / CpuUsages.Count;
+                CpuLoad = CpuUsages.Where(p => p.ProcessCpuLoad != -1).Sum(hs => hs.ProcessCpuLoad) / CpuUsages.Count;
             }
 
             // The load is a fraction; this keeps one decimal place of CpuLoad × 100, for example

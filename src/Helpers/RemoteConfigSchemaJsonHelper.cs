@@ -70,9 +70,7 @@ namespace MonitoringAgent.JMX.App.Helpers
                     Name = "",
                     ApiUrl = "",
                     Hosts = new List<JmxHosts>()
-                })
-            {
-            };
+                });
 
             return schemaRepeat;
         }
@@ -85,11 +83,9 @@ namespace MonitoringAgent.JMX.App.Helpers
         {
             var schemaContainers = new SchemaContainers(ContainerType.Accordion);
 
-            var headerTitle = $"";
-
             // The ban icon shows only when this gateway's Enable is false. $index is the gateway's
             // position in the Jmxs repeat, and the name is bound live so the header follows edits.
-            headerTitle = "<span ng-show=\"!$AutoField.this.Jmxs[$index].Enable\"><i class=\"far fa-fw fa-ban text-danger\" title=\"Disabled\"></i></span> Nodinite JMX API Gateway: {{$AutoField.this.Jmxs[$index].Name}}";
+            var headerTitle = "<span ng-show=\"!$AutoField.this.Jmxs[$index].Enable\"><i class=\"far fa-fw fa-ban text-danger\" title=\"Disabled\"></i></span> Nodinite JMX API Gateway: {{$AutoField.this.Jmxs[$index].Name}}";
 
             schemaContainers.AddSchemaInContainer(tabName: "accordionServer",
                 tabHeaderHtml: headerTitle,

@@ -34,7 +34,7 @@ namespace MonitoringAgent.JMX.App.Models.JMX
         {
             // Stored as a fraction and read as a percentage to one decimal, e.g. 0.12345 reads
             // back as 12.3.
-            get { return Math.Round(_processCpuLoad * 100, 1); ; }
+            get { return Math.Round(_processCpuLoad * 100, 1); }
             set { _processCpuLoad = value; }
         }
         public string Name { get; set; }
