@@ -67,7 +67,7 @@ namespace MonitoringAgent.JMX.App.ApiControllers
         /// </summary>
         private Source GetSource()
         {
-            var Source = new Source
+            var source = new Source
             {
                 Categories = CategoryTypes.GetCategories(),
                 Resources = new(),
@@ -75,8 +75,8 @@ namespace MonitoringAgent.JMX.App.ApiControllers
 
             var agentResource = new Resource();
 
-            var Applications = new List<Application>();
-            Source.Applications = Applications;
+            var applications = new List<Application>();
+            source.Applications = applications;
 
             try
             {
@@ -91,7 +91,7 @@ namespace MonitoringAgent.JMX.App.ApiControllers
 
                 // Application ids are numbered from 1 in the order hosts are visited, so
                 // reordering or disabling hosts in settings changes the ids of later ones.
-                var ApplicationCount = 1;
+                var applicationCount = 1;
 
                 if (_settingsService.CurrentValue.Jmxs.Count > 0)
                     foreach (var jmx in _settingsService.CurrentValue.Jmxs.Where(j => j.Enable))
@@ -103,15 +103,15 @@ namespace MonitoringAgent.JMX.App.ApiControllers
 
                             var displayName = string.Format("{0} / {1}", apiGateway, apiHostname);
 
-                            var Application = SourceHelper.CreateApplication(ApplicationCount, displayName);
+                            var application = SourceHelper.CreateApplication(applicationCount, displayName);
                             var resourceHost = this.CreateResource(
                                             name: $"{apiHostname} [Application Host]",
                                             description: "JMX Host Resource",
                                             categoryId: CategoryTypes.Host.CategoryId,
-                                            applicationId: Application.ApplicationId
+                                            applicationId: application.ApplicationId
                                             );
-                            var resourceHeap = this.CreateResource(name: "Heap Size", description: "", categoryId: CategoryTypes.JMXHEAPSIZE.CategoryId, applicationId: Application.ApplicationId);
-                            var resourceCpu = this.CreateResource(name: "CPU Usage", description: "", categoryId: CategoryTypes.JMXCPUUSAGE.CategoryId, applicationId: Application.ApplicationId);
+                            var resourceHeap = this.CreateResource(name: "Heap Size", description: "", categoryId: CategoryTypes.JMXHEAPSIZE.CategoryId, applicationId: application.ApplicationId);
+                            var resourceCpu = this.CreateResource(name: "CPU Usage", description: "", categoryId: CategoryTypes.JMXCPUUSAGE.CategoryId, applicationId: application.ApplicationId);
 
                             try
                             {
@@ -160,22 +160,22 @@ namespace MonitoringAgent.JMX.App.ApiControllers
                             // The host resource is always added, even when unavailable; CPU and
                             // heap are added only when their checks are enabled, matching the
                             // evaluation above.
-                            Source.Resources.Add(resourceHost);
+                            source.Resources.Add(resourceHost);
 
 
                             if (jmxMonitor.CpuUsage != null && jmxMonitor.CpuUsage.Enable)
-                                Source.Resources.Add(resourceCpu);
+                                source.Resources.Add(resourceCpu);
 
                             if (jmxMonitor.HeapSize != null && jmxMonitor.HeapSize.Enable)
-                                Source.Resources.Add(resourceHeap);
+                                source.Resources.Add(resourceHeap);
                             #endregion
 
-                            Applications.Add(Application);
+                            applications.Add(application);
 
-                            ApplicationCount++;
+                            applicationCount++;
                         }
 
-                Source.Resources.Add(agentResource);
+                source.Resources.Add(agentResource);
             }
             catch (Exception ex)
             {
@@ -183,10 +183,10 @@ namespace MonitoringAgent.JMX.App.ApiControllers
                 agentResource.StatusCode = ResourceStatusCode.Error;
                 agentResource.LogText = $"Failed to get JMX Resources. Exception: {ex.Message}";
 
-                Source.Resources.Add(agentResource);
+                source.Resources.Add(agentResource);
             }
 
-            return Source;
+            return source;
 
         }
     }
