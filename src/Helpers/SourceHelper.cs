@@ -306,14 +306,11 @@ namespace MonitoringAgent.JMX.App.Helpers
         /// </summary>
         internal static void EvaluateHost(NodiniteJmxState jmxState, Resource hostResource, ILogger<SourceController> _logger)
         {
-            if (jmxState.Errors.Count > 0)
+            if (jmxState.Errors.TryGetValue(Constants.VMSummaryKey, out var error))
             {
-                if (jmxState.Errors.TryGetValue(Constants.VMSummaryKey, out var error))
-                {
-                    hostResource.LogText = "Internal JMX API Error, " + error.Message;
-                    hostResource.StatusCode = ResourceStatusCode.Unavailable;
-                    _logger.LogError("JMX API Error. " + error.Message);
-                }
+                hostResource.LogText = "Internal JMX API Error, " + error.Message;
+                hostResource.StatusCode = ResourceStatusCode.Unavailable;
+                _logger.LogError("JMX API Error. " + error.Message);
             }
         }
 
